@@ -38,6 +38,30 @@ namespace DongleMigration.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SupportFirmCodeTestAct {
+            get {
+                return ((bool)(this["SupportFirmCodeTestAct"]));
+            }
+            set {
+                this["SupportFirmCodeTestAct"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SupportFirmCodeTornetecAct {
+            get {
+                return ((bool)(this["SupportFirmCodeTornetecAct"]));
+            }
+            set {
+                this["SupportFirmCodeTornetecAct"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string GatewayAddress {
             get {

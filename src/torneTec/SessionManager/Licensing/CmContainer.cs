@@ -296,7 +296,7 @@ namespace torneTec.SessionManager.Licensing
 
                 // The type comes from the option alone, because the CmBoxInfo does not tell
                 // dongles and act containers apart.
-                CmContainerType containerType = (option == CmGetBoxesOption.CM_GBX_FIRM_NONE) ? CmContainerType.Dongle : CmContainerType.ActContainer;
+                CmContainerType containerType = (option == CmGetBoxesOption.CM_GBX_FIRM_NONE) ? CmContainerType.Dongle : CmContainerType.Act;
 
                 // Request access to a local dongle.
                 HCMSysEntry cmHandle;

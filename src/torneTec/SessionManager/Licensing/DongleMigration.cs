@@ -37,7 +37,7 @@ namespace torneTec.SessionManager.Licensing
 
             // The old dongle's serial must start with "2-" and the new one's with "3-"; a swapped
             // pair is rejected before anything is read.
-            if (dongle2.Type != CmContainer.ContainerType.Dongle || 
+            if (dongle2.Type != CmContainerType.Dongle || 
                 dongle2.SerialNumber.StartsWith("2-") == false)            
             {
                 SessionManagerLogging.WriteErrorLogEntry("The specified parameter 'dongle2' does not represent " +
@@ -46,7 +46,7 @@ namespace torneTec.SessionManager.Licensing
                 return new CallResult(CallResultType.ClientError, "The specified parameter 'dongle2' does not " +
                     "represent a container with the serial number '2-x'.");
             }
-            else if (dongle3.Type != CmContainer.ContainerType.Dongle || 
+            else if (dongle3.Type != CmContainerType.Dongle || 
                 dongle3.SerialNumber.StartsWith("3-") == false)
             {
                 SessionManagerLogging.WriteErrorLogEntry("The specified parameter 'dongle3' does not represent " +
@@ -186,7 +186,7 @@ namespace torneTec.SessionManager.Licensing
             
                 #region Check if dongle2/dongle3 do exist
             
-                if (dongle2.Type != CmContainer.ContainerType.Dongle || 
+                if (dongle2.Type != CmContainerType.Dongle || 
                     dongle2.SerialNumber.StartsWith("2-") == false)            
                 {
                     SessionManagerLogging.WriteErrorLogEntry("The specified parameter 'dongle2' does not represent " +
@@ -195,7 +195,7 @@ namespace torneTec.SessionManager.Licensing
                     return new CallResult(CallResultType.ClientError, "The specified parameter 'dongle2' does not " +
                         "represent a container with the serial number '2-x'.");
                 }
-                else if (dongle3.Type != CmContainer.ContainerType.Dongle || 
+                else if (dongle3.Type != CmContainerType.Dongle || 
                     dongle3.SerialNumber.StartsWith("3-") == false)
                 {
                     SessionManagerLogging.WriteErrorLogEntry("The specified parameter 'dongle3' does not represent " +

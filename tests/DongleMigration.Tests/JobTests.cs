@@ -2,7 +2,6 @@ using DongleMigration.Properties;
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using torneTec.SessionManager.Licensing;
 using torneTec.SessionManager.Licensing.Gateway;

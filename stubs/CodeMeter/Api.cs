@@ -91,7 +91,8 @@ namespace CodeMeter
 
         /// <summary>
         /// One entry per product item of the dongle's firm items with this firm code (0: all); a
-        /// firm item without product items gives one entry with SetPios 0.
+        /// firm item without product items gives one entry with SetPios 0. Null when there
+        /// are none.
         /// </summary>
         public CmBoxEntry2[] CmGetBoxContents2(HCMSysEntry handle, CmGetBoxContentsOption option, uint firmCode, CmBoxInfo box)
         {
@@ -125,7 +126,8 @@ namespace CodeMeter
                 }
             }
 
-            return entries.ToArray();
+            // No entries is an error: no array is returned, as the callers' null checks expect.
+            return entries.Count > 0 ? entries.ToArray() : Fail<CmBoxEntry2[]>("The dongle " + dongle.SerialText + " has no entries for firm code " + firmCode + ".");
         }
 
         /// <summary>

@@ -133,7 +133,7 @@ namespace DongleMigration.Tests
 
             CallResult result = Migrate(requests, false, Updates("{\"OrderIndex\":0,\"SerialNo\":\"3-9999\",\"UpdateContext\":\"\"}"));
 
-            Assert.Equal(CallResultType.Ok, result.Type);
+            Assert.Equal(CallResultType.ClientError, result.Type);
             Assert.Equal(4, requests.Count);
             Assert.Equal("Bench", ReadDongle("2-1001").FirmItems.Single().Text);
             Assert.Equal(string.Empty, ReadDongle("3-2002").FirmItems.Single().Text);

@@ -220,12 +220,12 @@ namespace torneTec.SessionManager.Licensing
                         // order. A firm code listed twice therefore yields its licenses twice.
                         foreach (uint firmCode in firmCodeFilter)
                         {
-                            boxEntriesList.AddRange(codeMeter.CmGetBoxContents2(cmHandle, option, firmCode, wrappedItem.WrappedItem));
+                            boxEntriesList.AddRange(codeMeter.CmGetBoxContents2(cmHandle, option, firmCode, wrappedItem.WrappedItem) ?? new CmBoxEntry2[0]);
                         }
                     }
                     else
                     {
-                        boxEntriesList.AddRange(codeMeter.CmGetBoxContents2(cmHandle, option, 0, wrappedItem.WrappedItem));
+                        boxEntriesList.AddRange(codeMeter.CmGetBoxContents2(cmHandle, option, 0, wrappedItem.WrappedItem) ?? new CmBoxEntry2[0]);
                     }
 
                     // Instantiate all licencing information entries.
@@ -594,6 +594,7 @@ namespace torneTec.SessionManager.Licensing
                 else
                 {
                     SessionManagerLogging.WriteErrorLogEntry("Method tornetec.SessionManager.Licensing.CmContainer.SetName: An error occurred while trying to apply the programming sequence to modify the name of the container. The CodeMeter API returned this error text: '" + codeMeter.CmGetLastErrorText() + "'.");
+                    codeMeter.CmRelease(cmHandle);
                     return new CallResult(CallResultType.ClientError, "An error occurred while trying to set the name of the container.");
                 }
 

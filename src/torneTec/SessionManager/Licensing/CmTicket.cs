@@ -295,9 +295,9 @@ namespace torneTec.SessionManager.Licensing
             // Return if "other" is null.
             if (other == null)
             {
-                // A null other sorts after this instance. CompareTo(object) casts with "as", so
-                // any object that is not a CmTicket compares the same way and is never equal.
-                return -1;
+                // This instance sorts after null. CompareTo(object) casts with "as", so any
+                // object that is not a CmTicket compares the same way and is never equal.
+                return 1;
             }
 
             // We use the identification for comparing/sorting.

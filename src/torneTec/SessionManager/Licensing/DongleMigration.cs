@@ -231,8 +231,8 @@ namespace torneTec.SessionManager.Licensing
                 }
             
                 #region Set name property
-                // If all four rounds still returned updates, the method returns Ok without
-                // renaming; only a round that returned no updates leads to the renaming.
+                // Only a round that returned no updates leads to the renaming. If all four rounds
+                // still returned updates, the migration is unfinished and the names stay.
                 if (isMigrationFinished)
                 {
                     // The name is copied to the new dongle before the old one is cleared; a
@@ -254,6 +254,11 @@ namespace torneTec.SessionManager.Licensing
                             "trying to set the name of the dongle '" + dongle2.SerialNumber + "'. This error will be ignored " +
                             "because all other steps of the migration succeeded.");
                     }
+                }
+                else
+                {
+                    return new CallResult(CallResultType.ClientError, "The migration of dongle '" + dongle2.SerialNumber +
+                        "' to dongle '" + dongle3.SerialNumber + "' is not finished after four steps.");
                 }
                 #endregion
 

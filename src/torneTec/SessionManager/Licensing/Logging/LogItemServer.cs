@@ -32,6 +32,11 @@ namespace torneTec.SessionManager.Licensing.Logging
         private static LogItemServer instance;
 
         /// <summary>
+        /// Guards the first creation of the instance.
+        /// </summary>
+        private static readonly object instanceLock = new object();
+
+        /// <summary>
         /// Default constructor sets default information.
         /// </summary>
         private LogItemServer()
@@ -75,9 +80,12 @@ namespace torneTec.SessionManager.Licensing.Logging
         {
             get
             {
-                // Lazy creation with no lock: two threads first hitting this at the same time can
-                // each build an instance.
-                return instance ?? (instance = new LogItemServer());
+                // Lazy creation under a lock, so two threads first hitting this at the same time
+                // get the same instance.
+                lock (instanceLock)
+                {
+                    return instance ?? (instance = new LogItemServer());
+                }
             }
         }
 
@@ -190,7 +198,7 @@ namespace torneTec.SessionManager.Licensing.Logging
             catch (Exception)
             {
                 // Fallback header keeps the same tag shape so the file layout stays the same.
-                return "<LogFileInfo>\tAn error occurred when creating log file information.\t</LogFileInfo>";
+                return "<LogFileInfo>\tAn error occurred when creating log file information.\t</LogFileInfo>" + Environment.NewLine;
             }
         }
 

@@ -86,9 +86,9 @@ namespace torneTec.SessionManager.Licensing
                 accessMode.Servername = container.WrappedItem.ServerName;
 
                 HCMSysEntry handle;
-                // Location 0 opens the entry locally; any other value goes over the LAN to the
+                // A local container is opened locally; any other goes over the LAN to the
                 // container's server name.
-                if (container.Location == 0)
+                if (container.Location == CmContainerLocation.Local)
                 {
                     handle = api.CmAccess2(CmAccessOption.Local, accessMode);
                 }

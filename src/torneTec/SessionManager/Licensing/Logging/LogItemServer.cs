@@ -300,18 +300,18 @@ namespace torneTec.SessionManager.Licensing.Logging
                         {
                             string logText = File.ReadAllText(logFile.FullName, Encoding.UTF8);
 
-                            MatchCollection m1 = Regex.Matches(logText, "</LogItem>");
+                            MatchCollection logItemEnds = Regex.Matches(logText, "</LogItem>");
 
                             // Number of oldest items to drop; e.g. 1,200 closing tags leaves 700
                             // to drop and keeps the newest 500. At 500 items or fewer nothing is
                             // trimmed, even when the file is still large.
-                            int numOfRemainingLogItems = Math.Max(0, m1.Count - LogItemServer.MinRemainingLogItems);
+                            int numOfLogItemsToRemove = Math.Max(0, logItemEnds.Count - LogItemServer.MinRemainingLogItems);
 
-                            if (numOfRemainingLogItems > 0)
+                            if (numOfLogItemsToRemove > 0)
                             {
                                 // End of the last dropped item; everything before it, including
                                 // the old header, is removed.
-                                int indexLastLogItem = m1[numOfRemainingLogItems - 1].Index + "</LogItem>".Length;
+                                int indexLastLogItem = logItemEnds[numOfLogItemsToRemove - 1].Index + "</LogItem>".Length;
 
                                 string newLogText = logText.Remove(0, indexLastLogItem);
                                 newLogText = newLogText.Trim(new char[] { '\n', '\r', ' ' });

@@ -229,16 +229,16 @@ namespace torneTec.SessionManager.Licensing.Gateway
             {
                 // get response from gateway
                 var httpResponse = (HttpWebResponse)request.GetResponse();
-                var futureResponse = httpResponse.GetResponseStream();
+                var responseStream = httpResponse.GetResponseStream();
 
                 // If the response has no stream, the body stays string.Empty. Parsing below then
                 // fails or finds no ReturnMessage, so the call ends as ResponseFormatError rather
                 // than Ok.
-                if (futureResponse != null)
+                if (responseStream != null)
                 {
-                    var readerS = new System.IO.StreamReader(futureResponse, Encoding.UTF8);
-                    response = readerS.ReadToEnd();
-                    readerS.Close();
+                    var reader = new System.IO.StreamReader(responseStream, Encoding.UTF8);
+                    response = reader.ReadToEnd();
+                    reader.Close();
                 }
                 else
                 {
@@ -268,15 +268,15 @@ namespace torneTec.SessionManager.Licensing.Gateway
                     // ResponseError.
                     if (!(exResponse.Response is HttpWebResponse httpResponse) || (httpResponse.StatusCode != HttpStatusCode.ServiceUnavailable))
                     {
-                        var futureResponse = exResponse.Response.GetResponseStream();
-                        if (futureResponse != null)
+                        var responseStream = exResponse.Response.GetResponseStream();
+                        if (responseStream != null)
                         {
                             // This reader has no explicit encoding, unlike the success path, which
                             // forces UTF-8. The text read here is only written to the log.
-                            var readerS = new System.IO.StreamReader(futureResponse);
-                            string responseString = readerS.ReadToEnd();
+                            var reader = new System.IO.StreamReader(responseStream);
+                            string responseString = reader.ReadToEnd();
                             SessionManagerLogging.WriteInfoLogEntry("Received response contained in WebException.Response: " + responseString);
-                            futureResponse.Close();
+                            responseStream.Close();
                         }
                     }
                     else

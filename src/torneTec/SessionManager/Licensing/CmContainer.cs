@@ -489,8 +489,8 @@ namespace torneTec.SessionManager.Licensing
                     if (cmFas.Length == 1 && WrappedItem.SerialNumber != cmFas[0].Serial)
                     {
                         // Mask and serial are joined as mask-serial for the log entry only.
-                        string madeUpSerialNumber = cmFas[0].Mask + "-" + cmFas[0].Serial;
-                        SessionManagerLogging.WriteInfoLogEntry("Method tornetec.SessionManager.Licensing.CmContainer.SetRemoteUpdateBuffer: The serial number has changed. The new serial is '" + madeUpSerialNumber + "'. This class instance will now be updated corresponding to this new serial.");
+                        string newSerialNumber = cmFas[0].Mask + "-" + cmFas[0].Serial;
+                        SessionManagerLogging.WriteInfoLogEntry("Method tornetec.SessionManager.Licensing.CmContainer.SetRemoteUpdateBuffer: The serial number has changed. The new serial is '" + newSerialNumber + "'. This class instance will now be updated corresponding to this new serial.");
                         this.Refresh(cmFas[0].Serial);
                     }
                     else

@@ -100,7 +100,7 @@ namespace DongleMigration.Tests
         public void FirmCodeSettingsChooseTheFirmCodesAndTheLicencesRead()
         {
             CodeMeter.Dongle dongle = Dongle(2, 1001, "Bench", Licence(11));
-            dongle.FirmItems.Add(new CodeMeter.FirmItem { FirmCode = 5010, ProductItems = { Licence(21) } });
+            dongle.FirmItems.Add(new CodeMeter.FirmItem { FirmCode = Constants.FirmCodeTestAct, ProductItems = { Licence(21) } });
             WriteDongles(dongle);
             Settings.Default.SupportFirmCodeTestDongle = true;
             Settings.Default.SupportFirmCodeTornetecDongle = false;

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using torneTec.SessionManager.Licensing;
 using torneTec.SessionManager.Licensing.Gateway;
 using Xunit;
 
@@ -19,12 +20,10 @@ namespace DongleMigration.Tests
 {
     internal static class TestHelpers
     {
-        internal const uint TornetecFirmCode = 102372;
-
         internal static Dongle Dongle(ushort mask, uint serial, string name, params ProductItem[] productItems)
         {
             var dongle = new Dongle { Mask = mask, Serial = serial };
-            dongle.FirmItems.Add(new FirmItem { FirmCode = TornetecFirmCode, Text = name, ProductItems = productItems.ToList() });
+            dongle.FirmItems.Add(new FirmItem { FirmCode = Constants.FirmCodeTornetecDongle, Text = name, ProductItems = productItems.ToList() });
             return dongle;
         }
 
